@@ -1,0 +1,7 @@
+namespace RalmeZa.Web.Helpers.ImageSearchHelpers
+{
+    public interface IDistance
+    {
+        double Run(double[] array1, double[] array2);
+    }
+}

@@ -1,0 +1,4 @@
+namespace RalmeZa.Web.Helpers.ImageSearchHelpers
+{
+    public delegate void OnUpdateProgress(object sender, ImageSearchEventArgs eventArgs);
+}
