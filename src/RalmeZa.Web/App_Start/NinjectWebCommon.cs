@@ -1,3 +1,6 @@
+[assembly: WebActivatorEx.PreApplicationStartMethod(typeof(RalmeZa.Web.App_Start.NinjectWebCommon), "Start")]
+[assembly: WebActivatorEx.ApplicationShutdownMethodAttribute(typeof(RalmeZa.Web.App_Start.NinjectWebCommon), "Stop")]
+
 namespace RalmeZa.Web.App_Start
 {
     using System;

@@ -5,7 +5,6 @@ namespace RalmeZa.Web.Controllers.API
     using Microsoft.AspNet.Identity;
     using Microsoft.AspNet.Identity.Owin;
     using RalmeZa.Web.Models;
-    using RalmeZa.Web.Infrastructure;
 
     public class BaseApiController : ApiController
     {

@@ -41,7 +41,7 @@ namespace RalmeZa.Web.Controllers.API
         private readonly IService<PubImage> _servicePubImage;
         private readonly RalmeZaContext _context;
         private readonly ApplicationDbContext _applicationDbContext;
-        private SqlConnection sqlConnection;
+        private System.Data.Common.DbConnection sqlConnection;
 
         public PublicationController()
         {
@@ -53,9 +53,7 @@ namespace RalmeZa.Web.Controllers.API
             _service = new ServicePublication(_uow);
             _serviceComment = new ServiceCommentaire(_uow);
             _servicePubImage = new Service<PubImage>(_uow);
-            sqlConnection =
-                new SqlConnection(
-                    @"Data Source=(localdb)\MSSQLLocalDB;Initial Catalog=RalmeZaDB;Integrated Security=True");
+            sqlConnection = _context.Database.Connection;
         }
 
         public Profil_Parent GetCurrentUser2()
@@ -179,7 +177,7 @@ namespace RalmeZa.Web.Controllers.API
                         }
                         return Request.CreateResponse(HttpStatusCode.Created, savedFilePath);
                     });
-                return Ok(task);
+                return ResponseMessage(task.Result);
             }
             return Ok("Damn");
         }
@@ -238,8 +236,8 @@ namespace RalmeZa.Web.Controllers.API
                     {
                         tagsNames.Add(tag.Name);
                     }
-                    var author = _applicationDbContext.Database.SqlQuery<ApplicationUser>("Select * From AspNetUsers Where Id = @id",
-                        new SqlParameter("@id", publication.AuthorId)).FirstOrDefault();
+                    var author = _applicationDbContext.Database.SqlQuery<ApplicationUser>("Select * From AspNetUsers Where Id = {0}",
+                        publication.AuthorId).FirstOrDefault();
                     var userName = author != null ? author.UserName : "";
                     var postViewModel = new PublicationViewModel
                     {

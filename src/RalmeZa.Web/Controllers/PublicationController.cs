@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Web;
 using System.Web.Http;
 using System.Web.Mvc;
-using MvcPhotoGallery.Controllers;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.AspNet.Identity;
 using Microsoft.Owin.Security;
@@ -23,7 +22,6 @@ using RalmeZa.Web.ViewModels;
 using System.Web.Script.Serialization;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
-using RalmeZa.Domain.SearchPost;
 using MimeTypes;
 
 namespace RalmeZa.Web.Controllers
@@ -46,7 +44,7 @@ namespace RalmeZa.Web.Controllers
         IServiceLike _serviceLike;
         RalmeZaContext _context;
         ApplicationDbContext _applicationDbContext;
-        SqlConnection sqlConnection;
+        System.Data.Common.DbConnection sqlConnection;
         string imageFolder = "/Images/profileimages/";
         private string defaultAvatar = "user.png";
 
@@ -66,9 +64,9 @@ namespace RalmeZa.Web.Controllers
 
         public PublicationController()
         {
-            _user = HttpContext.Current
+            _user = System.Web.HttpContext.Current
                    .GetOwinContext().GetUserManager<ApplicationUserManager>()
-                   .FindById(HttpContext.Current.User.Identity.GetUserId<int>());
+                   .FindById(System.Web.HttpContext.Current.User.Identity.GetUserId<int>());
 
             _context = new RalmeZaContext();
             _applicationDbContext = new ApplicationDbContext();
@@ -79,7 +77,7 @@ namespace RalmeZa.Web.Controllers
             _serviceTag = new ServiceTag(_uow);
             _serviceLike = new ServiceLike(_uow);
             _service = new ServicePublication(_uow);
-            sqlConnection = new SqlConnection("Data Source=(localdb)\\MSSQLLocalDB;Initial Catalog=RalmeZaDB;Integrated Security=True");
+            sqlConnection = _context.Database.Connection;
         }
 
         // l'action qui répond aux requêtes get de la route "MyFeed"
@@ -160,7 +158,7 @@ namespace RalmeZa.Web.Controllers
         // Route qui permet de retourner la liste des posts au format Json 
         // pour une deuxieme version future de l'application
         // via des appels cotés Android ou Ios
-        [System.Web.Mvc.Route("/MyFeed/List")]
+        [System.Web.Mvc.Route("~/MyFeed/List")]
         [System.Web.Services.WebMethod]
         [System.Web.Mvc.HttpGet]
         [System.Web.Script.Services.ScriptMethod(UseHttpGet = true,

@@ -1,0 +1,7 @@
+namespace RalmeZa.Data.Infrastructure
+{
+    public interface IDBFactory
+    {
+        RalmeZaContext DataContext { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace RalmeZa.Data.Infrastructure
+{
+    public interface IUnitOfWork
+    {
+        RalmeZaContext DataContext { get; }
+        void Commit();
+    }
+}

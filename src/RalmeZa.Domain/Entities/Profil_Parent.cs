@@ -1,0 +1,7 @@
+namespace RalmeZa.Domain.Entities
+{
+    public class Profil_Parent
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalmeZa.Domain.Entities
+{
+    public class PubImage
+    {
+        public int Id { get; set; }
+        public int PublicationId { get; set; }
+        public byte[] InputStream { get; set; }
+        public string Extension { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace RalmeZa.Web.Helpers.ImageSearchHelpers
+{
+    using System;
+
+    public class ImageSearchEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,30 @@
+namespace RalmeZa.Web.Models
+{
+    using System.Data.Entity;
+    using Microsoft.AspNet.Identity.EntityFramework;
+
+    public class ApplicationUser : IdentityUser<int>
+    {
+    }
+
+    public class ApplicationDbContext : IdentityDbContext<ApplicationUser>
+    {
+        static ApplicationDbContext()
+        {
+            // the tables come from RalmeZa.Data's schema.sql
+            Database.SetInitializer<ApplicationDbContext>(null);
+        }
+
+        public ApplicationDbContext() : base("name=RalmeZaDB")
+        {
+        }
+
+        public DbSet<AppreciationModel> AppreciationModels { get; set; }
+        public DbSet<AppreciationTagCountModel> AppreciationTagCountModels { get; set; }
+
+        public static ApplicationDbContext Create()
+        {
+            return new ApplicationDbContext();
+        }
+    }
+}
