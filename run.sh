@@ -6,9 +6,10 @@ set -euo pipefail
 cd "$(dirname "$0")"
 mode=${1:-start}
 root=$PWD
+pg_lsclusters -h 2>/dev/null | grep -q online && postgres_was_running=yes || postgres_was_running=no
 
 missing=""
-for package in mono-devel mono-fastcgi-server4 nginx-light postgresql libgdiplus libmono-microsoft-web-infrastructure1.0-cil; do
+for package in curl mono-devel mono-fastcgi-server4 nginx-light postgresql libgdiplus libmono-microsoft-web-infrastructure1.0-cil; do
     dpkg -s "$package" >/dev/null 2>&1 || missing="$missing $package"
 done
 if [ -n "$missing" ]; then
@@ -16,19 +17,15 @@ if [ -n "$missing" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
 
+# PostgreSQL, and the database when it is missing (the test command always makes it anew)
+version=$(ls /etc/postgresql | sort -V | tail -n 1)
+pg_lsclusters -h | grep -q "^$version main .* online" || pg_ctlcluster "$version" main start
 started=""
 stop() {
     for pid in $started; do kill "$pid" 2>/dev/null || true; done
-    if [ -n "${pg:-}" ]; then pg_ctlcluster "$pg" main stop; fi
+    if [ "$mode" = test ] && [ "$postgres_was_running" = no ]; then pg_ctlcluster "$version" main stop; fi
 }
 trap stop EXIT
-
-# PostgreSQL, and the database when it is missing (the test command always makes it anew)
-version=$(ls /etc/postgresql | sort -V | tail -n 1)
-if ! pg_lsclusters -h | grep -q "^$version main .* online"; then
-    pg_ctlcluster "$version" main start
-    [ "$mode" = test ] && pg=$version
-fi
 as_postgres() { su postgres -c "$1"; }
 as_postgres "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname = 'ralmeza'\"" | grep -q 1 ||
     as_postgres "psql -qc \"CREATE ROLE ralmeza LOGIN PASSWORD 'ralmeza'\""
@@ -54,4 +51,5 @@ for i in $(seq 120); do
     curl -fs -o /dev/null http://127.0.0.1:8080/Account/Login && break
     sleep 1
 done
-mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/RalmeZa.Tests/bin/Debug/net48/RalmeZa.Tests.dll
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+mono "$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/RalmeZa.Tests/bin/Debug/net48/RalmeZa.Tests.dll

@@ -66,7 +66,7 @@ CREATE TABLE chatnotifications (
     datecreated timestamp NOT NULL
 );
 
-CREATE TABLE profil_parents (
+CREATE TABLE profil_parent (
     id serial PRIMARY KEY
 );
 

@@ -42,10 +42,12 @@ namespace RalmeZa.Tests
             {
                 { 1, new List<byte[]> { Images.Png(Color.Chartreuse) } },
                 { 2, new List<byte[]> { Images.Png(Color.BlueViolet), Images.Png(Color.Aqua, Color.BlueViolet) } },
-                { 3, new List<byte[]> { Images.Png(Color.Aqua) } }
+                { 3, new List<byte[]> { Images.Png(Color.Aqua) } },
+                { 4, new List<byte[]> { new byte[0] } }
             };
             var ranked = new ImageReverseSearch(algo).SortBySimilarity(profile, images, Colors);
-            Assert.Equal(new[] { 3, 2, 1 }, ranked.Select(p => p.Key));
+            Assert.Equal(new[] { 3, 2, 1, 4 }, ranked.Select(p => p.Key));
+            Assert.Empty(ranked[3].Value);
             Assert.Equal(new[] { 0, 1 }, ranked[1].Value.Keys);
         }
 

@@ -1,5 +1,6 @@
 namespace RalmeZa.Web.Helpers
 {
+    using System;
     using System.Collections.Generic;
     using System.Drawing;
     using System.IO;
@@ -26,16 +27,32 @@ namespace RalmeZa.Web.Helpers
                 var distances = new Dictionary<int, double>();
                 for (int i = 0; i < publication.Value.Count; i++)
                 {
-                    using (var stream = new MemoryStream(publication.Value[i]))
-                    using (var image = new Bitmap(stream))
+                    Bitmap image = Decode(publication.Value[i]);
+                    if (image != null)
                     {
                         _algo.RunAlgorithm(image, colors.Count);
                         distances.Add(i, _distance.Run(profile, _algo.ProcessImage(image, colors)));
+                        image.Dispose();
                     }
                 }
                 result.Add(new KeyValuePair<int, Dictionary<int, double>>(publication.Key, distances));
             }
             return result.OrderBy(p => p.Value.Values.DefaultIfEmpty(double.MaxValue).Min()).ToList();
+        }
+
+        // a stored file that is not an image (an empty file field of the post form sends one) has no colours
+        private static Bitmap Decode(byte[] file)
+        {
+            try
+            {
+                var image = new Bitmap(new MemoryStream(file));
+                // libgdiplus tells a file it cannot read only when the image is first used
+                return image.Width > 0 ? image : null;
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
         }
     }
 }
