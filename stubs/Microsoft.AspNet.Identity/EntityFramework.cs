@@ -9,7 +9,7 @@ namespace Microsoft.AspNet.Identity.EntityFramework
     {
         public TKey Id { get; set; }
         public string UserName { get; set; }
-        public string PasswordHash { get; set; }
+        public virtual string PasswordHash { get; set; }
     }
 
     public class IdentityDbContext<TUser> : DbContext where TUser : class

@@ -17,11 +17,17 @@ namespace RalmeZa.Tests
 
             var added = site.Json(HttpMethod.Post, "api/Commentaire", new { Content = "what a DAMN idiotic idiot", PostId = postId });
             Assert.Equal("what a **** idiotic *****", (string)added["Content"]);
+            Assert.Null(added["CurrentUser"]["PasswordHash"]);
             int id = (int)added["CommentId"];
 
             var comments = site.Json(HttpMethod.Get, "api/Commentaire/" + postId)["Comments"];
             Assert.Equal(new[] { id }, comments.Select(c => (int)c["CommentId"]));
             Assert.Equal(site.UserName, (string)comments[0]["AuthorName"]);
+            Assert.Null(comments[0]["Author"]["PasswordHash"]);
+
+            Site other = Site.SignedIn();
+            Assert.Equal(HttpStatusCode.Forbidden, other.Send(HttpMethod.Put, "api/Commentaire/" + id, new StringContent("\"mine\"", Encoding.UTF8, "application/json")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, other.Send(HttpMethod.Delete, "api/Commentaire/" + id).StatusCode);
 
             Assert.Equal("Updated", (string)site.Json(HttpMethod.Put, "api/Commentaire/" + id, "changed"));
             Assert.Equal("changed", (string)site.Json(HttpMethod.Get, "api/Commentaire/" + postId)["Comments"][0]["Content"]);

@@ -35,5 +35,15 @@ namespace RalmeZa.Tests
             Site.Read(site.Upload("Publication/Upload", "same tag", tag));
             Assert.Equal(1L, Site.Sql("SELECT COUNT(*) FROM tags WHERE name = @p0", tag));
         }
+
+        [Fact]
+        public void PostWithoutTagsHasNone()
+        {
+            Site site = Site.SignedIn();
+            var form = new MultipartFormDataContent { { new StringContent("no tags field"), "Content" } };
+            Assert.Equal("", (string)Site.Read(site.Send(HttpMethod.Post, "Publication/Upload", form))["Tags"]);
+            var post = Site.Read(site.Upload("Publication/Upload", "empty tags", ""));
+            Assert.Empty(site.Json(HttpMethod.Get, "api/Publication/" + post["PostId"])["Tags"]);
+        }
     }
 }

@@ -39,6 +39,7 @@ namespace RalmeZa.Tests
             var details = Site.Read(site.Get("Publication/Details/" + id));
             Assert.Equal("green details", (string)details["Content"]);
             Assert.Equal(site.UserName, (string)details["AuthorName"]);
+            Assert.Null(details["Author"]["PasswordHash"]);
             Assert.Equal("grass#", (string)details["TagsNames"]);
             Assert.Equal(Convert.ToBase64String(png), (string)details["Images"]);
         }

@@ -4,6 +4,7 @@ namespace RalmeZa.Tests
     using System.Drawing;
     using System.IO;
     using System.Linq;
+    using System.Net;
     using System.Net.Http;
     using RalmeZa.Web.Helpers;
     using Xunit;
@@ -20,10 +21,12 @@ namespace RalmeZa.Tests
 
             foreach (Color color in Colors)
             {
-                var form = new MultipartFormDataContent { { new ByteArrayContent(Images.Png(color)), "image", "search.png" } };
+                string name = "search" + color.Name + ids[color] + ".png";
+                var form = new MultipartFormDataContent { { new ByteArrayContent(Images.Png(color)), "image", name } };
                 var found = ((string)Site.Read(site.Send(HttpMethod.Post, "Publication/UploadImageToSearch", form)))
                     .Split('#').Select(int.Parse).Where(ids.ContainsValue).ToList();
                 Assert.Equal(ids[color], found.First());
+                Assert.Equal(HttpStatusCode.NotFound, site.Get("Content/temp/" + name).StatusCode);
             }
         }
 

@@ -57,7 +57,7 @@ namespace RalmeZa.Web.Controllers
             uint cbSize,
             [MarshalAs(UnmanagedType.LPStr)] string pwzMimeProposed,
             uint dwMimeFlags,
-            out uint ppwzMimeOut,
+            out IntPtr ppwzMimeOut,
             uint dwReserverd
         );
 
@@ -211,7 +211,7 @@ namespace RalmeZa.Web.Controllers
             var request = this.Request;
             string appPath = System.Web.HttpRuntime.AppDomainAppVirtualPath;
             if (appPath != "/")
-                appPath = "/" + appPath;
+                appPath = appPath + "/";
             absolutePath = string.Format("{0}://{1}{2}", request.Url.Scheme, request.Url.Authority, appPath);
 
             var model = new PublicationViewModel
@@ -344,7 +344,7 @@ namespace RalmeZa.Web.Controllers
 
             Publication _post = new Publication();
             var test = Request.Form.Get("Tags");
-            var tags = test.Split(',');
+            var tags = (test ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             _post.AuthorId = _user.Id;
             _post.DateAdded = DateTime.UtcNow;
             _post.Contenu = Request.Form.Get("Content");
@@ -408,7 +408,7 @@ namespace RalmeZa.Web.Controllers
                 var request = this.Request;
                 string appPath = System.Web.HttpRuntime.AppDomainAppVirtualPath;
                 if (appPath != "/")
-                    appPath = "/" + appPath;
+                    appPath = appPath + "/";
                 absolutePath = string.Format("{0}://{1}{2}", request.Url.Scheme, request.Url.Authority, appPath);
 
                 var likeCount = _applicationDbContext.AppreciationModels
@@ -469,7 +469,7 @@ namespace RalmeZa.Web.Controllers
                 {
                     var image2Search = Request.Files;
                     var file = image2Search[0];
-                    string file2upload = file.FileName;
+                    string file2upload = Guid.NewGuid().ToString();
                     file2upload = Path.Combine(Server.MapPath("~/Content/temp/"), Path.GetFileName(file2upload));
                     file.SaveAs(file2upload);
 
@@ -495,12 +495,15 @@ namespace RalmeZa.Web.Controllers
                     {
                         file2SearchContent = reader.ReadBytes(image2Search[0].ContentLength);
                     }
+                    System.IO.File.Delete(file2upload);
 
                     //converting a byte[] to an Image type
                     Bitmap originalImageToCompare;
                     using (var ms = new MemoryStream(file2SearchContent))
+                    using (var decoded = new Bitmap(ms))
                     {
-                        originalImageToCompare = new Bitmap(ms);
+                        // a copy, since a bitmap read from a stream needs that stream as long as it lives
+                        originalImageToCompare = new Bitmap(decoded);
                     }
 
                     //hardcoded the colors to search
@@ -537,6 +540,7 @@ namespace RalmeZa.Web.Controllers
                     //Comparer
                     ImageReverseSearch imgReverseSearch = new ImageReverseSearch(imageSearch);
                     var resultSimilarity = imgReverseSearch.SortBySimilarity(originalImageToCompareColors, dictionaryListByteArray, colorsList);
+                    originalImageToCompare.Dispose();
 
                     //Get results list
                     IList<int> pubImagesResult = new List<int>();
@@ -606,7 +610,7 @@ namespace RalmeZa.Web.Controllers
                 var request = this.Request;
                 string appPath = System.Web.HttpRuntime.AppDomainAppVirtualPath;
                 if (appPath != "/")
-                    appPath = "/" + appPath;
+                    appPath = appPath + "/";
                 absolutePath = string.Format("{0}://{1}{2}", request.Url.Scheme, request.Url.Authority, appPath);
 
 
@@ -621,11 +625,12 @@ namespace RalmeZa.Web.Controllers
                     bool isLikedByMe = _applicationDbContext.AppreciationModels
                         .Any(a => a.UserId == _user.Id && a.PublicationId == publication.Id);
 
+                    ApplicationUser author = _applicationDbContext.Users.Find(publication.AuthorId);
                     var file2 = new
                     {
                         PubContent = publication.Contenu,
-                        Author = _user,
-                        AuthorName = _user.UserName,
+                        Author = author,
+                        AuthorName = author.UserName,
                         AuthorAvatar = "Content/ProfileImages/userimage.png",
                         DataPosted = publication.DateAdded,
                         PostId = publication.Id,
@@ -637,7 +642,7 @@ namespace RalmeZa.Web.Controllers
                         IsLikedByCurrentUser = isLikedByMe,
                         LikesCount = likeCount,
                     };
-                    res.Add(file2);
+                    res.Add(new JavaScriptSerializer().Serialize(file2));
                 }
 
                 var result = string.Join("#", res);
@@ -813,7 +818,7 @@ namespace RalmeZa.Web.Controllers
                 var request = this.Request;
                 string appPath = System.Web.HttpRuntime.AppDomainAppVirtualPath;
                 if (appPath != "/")
-                    appPath = "/" + appPath;
+                    appPath = appPath + "/";
                 absolutePath = string.Format("{0}://{1}{2}", request.Url.Scheme, request.Url.Authority, appPath);
 
                 var likeCount = _applicationDbContext.AppreciationModels
@@ -873,9 +878,9 @@ namespace RalmeZa.Web.Controllers
         {
             try
             {
-                uint mimetype;
-                FindMimeFromData(0, null, data, (uint)MimeSampleSize, null, 0, out mimetype, 0);
-                System.IntPtr mimeTypePtr = new IntPtr(mimetype);
+                IntPtr mimetype;
+                FindMimeFromData(0, null, data, (uint)Math.Min(data.Length, MimeSampleSize), null, 0, out mimetype, 0);
+                System.IntPtr mimeTypePtr = mimetype;
                 string mime = Marshal.PtrToStringUni(mimeTypePtr);
                 Marshal.FreeCoTaskMem(mimeTypePtr);
                 return mime ?? DefaultMimeType;

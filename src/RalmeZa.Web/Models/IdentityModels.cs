@@ -1,10 +1,18 @@
 namespace RalmeZa.Web.Models
 {
     using System.Data.Entity;
+    using System.Web.Script.Serialization;
     using Microsoft.AspNet.Identity.EntityFramework;
 
     public class ApplicationUser : IdentityUser<int>
     {
+        // the hash stays out of the JSON of each answer that carries a user
+        [ScriptIgnore]
+        public override string PasswordHash
+        {
+            get { return base.PasswordHash; }
+            set { base.PasswordHash = value; }
+        }
     }
 
     public class ApplicationDbContext : IdentityDbContext<ApplicationUser>

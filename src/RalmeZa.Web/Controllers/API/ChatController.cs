@@ -3,9 +3,11 @@ using RalmeZa.Data.Infrastructure;
 using RalmeZa.Domain.Entities;
 using RalmeZa.Web.Models;
 using RalmeZa.Service;
+using Microsoft.AspNet.Identity;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
+using System.Net;
 using System.Web;
 using System.Web.Http;
 using System.Data.SqlClient;
@@ -30,8 +32,12 @@ namespace RalmeZa.Web.Controllers.API
 
         private SqlConnection sqlConnection;
 
+        private int _userId;
+
         public ChatController()
         {
+            _userId = HttpContext.Current.User.Identity.GetUserId<int>();
+
             _applicationDbContext = new ApplicationDbContext();
 
             _context = new RalmeZaContext();
@@ -77,6 +83,10 @@ namespace RalmeZa.Web.Controllers.API
         [HttpGet]
         public IHttpActionResult GetAllThreadsOfConnectedUser(int idUser)
         {
+            if (idUser != _userId)
+            {
+                return StatusCode(HttpStatusCode.Forbidden);
+            }
 
             var threadsFound = _serviceChatThread.GetAll().Where(t => (t.User1Id == idUser || t.User2Id == idUser));
             return Ok(threadsFound);
@@ -95,7 +105,7 @@ namespace RalmeZa.Web.Controllers.API
         public IHttpActionResult Delete(int idMessage)
         {
             Message message = _serviceMessage.GetById(idMessage);
-            if (message == null)
+            if (message == null || message.AuthorId != _userId)
             {
                 return Ok("False");
             }
@@ -141,6 +151,10 @@ namespace RalmeZa.Web.Controllers.API
         [HttpGet]
         public IHttpActionResult GetMessagesOfThreadById(int threadId)
         {
+            if (!IsInThread(threadId))
+            {
+                return StatusCode(HttpStatusCode.Forbidden);
+            }
             var messages = _serviceMessage.GetAll().Where(m => m.ThreadId == threadId);
             foreach (Message m in messages)
             {
@@ -159,6 +173,10 @@ namespace RalmeZa.Web.Controllers.API
         {
             Message messageFound = _serviceMessage.GetById(messageId);
 
+            if (messageFound != null && !IsInThread(messageFound.ThreadId))
+            {
+                return StatusCode(HttpStatusCode.Forbidden);
+            }
             if (messageFound != null && messageFound.InputStream != null)
             {
                 messageFound.ISString = Convert.ToBase64String(messageFound.InputStream);
@@ -231,7 +249,7 @@ namespace RalmeZa.Web.Controllers.API
             String extension = (string)messageJson.Property("ext");
 
             Message messageFound = _serviceMessage.GetById(idMessage);
-            if (messageFound != null)
+            if (messageFound != null && messageFound.AuthorId == _userId)
             {
                 messageFound.InputStream = Convert.FromBase64String(fileString);
 
@@ -244,6 +262,13 @@ namespace RalmeZa.Web.Controllers.API
             {
                 return Ok("False");
             }
+        }
+
+        // the signed-in user is one of the thread's two users
+        private bool IsInThread(int threadId)
+        {
+            ChatThread thread = _serviceChatThread.GetById(threadId);
+            return thread != null && (thread.User1Id == _userId || thread.User2Id == _userId);
         }
     }
 }

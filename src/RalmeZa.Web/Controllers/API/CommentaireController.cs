@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
@@ -159,6 +160,10 @@ namespace RalmeZa.Web.Controllers.API
             {
                 return NotFound();
             }
+            if (comment.AuthorId != _user?.Id)
+            {
+                return StatusCode(HttpStatusCode.Forbidden);
+            }
 
             comment.Contenu = value;
 
@@ -182,6 +187,10 @@ namespace RalmeZa.Web.Controllers.API
             if (comment == null)
             {
                 return NotFound();
+            }
+            if (comment.AuthorId != _user?.Id)
+            {
+                return StatusCode(HttpStatusCode.Forbidden);
             }
             _service.Delete(comment);
             _service.Commit();

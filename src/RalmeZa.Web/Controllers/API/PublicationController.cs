@@ -33,6 +33,7 @@ namespace RalmeZa.Web.Controllers.API
     {
         private const string ImageFolder = "/PublicationUploadedImages/profileimages/";
         private const string DefaultProfileImage = "user.png";
+        private static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg", ".gif", ".bmp" };
         private readonly ApplicationUser _user;
         private readonly IDBFactory _dbf;
         private readonly IUnitOfWork _uow;
@@ -91,6 +92,10 @@ namespace RalmeZa.Web.Controllers.API
         public IHttpActionResult PutPublication(int id, [FromBody]string post)
         {
             Publication publication = _service.GetById(id);
+            if (publication.AuthorId != _user?.Id)
+            {
+                return StatusCode(HttpStatusCode.Forbidden);
+            }
             publication.Contenu = post;
             if (!ModelState.IsValid)
             {
@@ -158,6 +163,12 @@ namespace RalmeZa.Web.Controllers.API
                             try
                             {
                                 string name = item.Headers.ContentDisposition.FileName.Replace("\"", "");
+                                // only images are kept in the served folder
+                                if (!ImageExtensions.Contains(Path.GetExtension(name).ToLowerInvariant()))
+                                {
+                                    File.Delete(item.LocalFileName);
+                                    continue;
+                                }
                                 string fileName = Guid.NewGuid() + Path.GetExtension(name);
 
                                 //Move the file form the temporary folder to the upload folder(we created)
@@ -279,6 +290,10 @@ namespace RalmeZa.Web.Controllers.API
             if (post == null)
             {
                 return NotFound();
+            }
+            if (post.AuthorId != _user?.Id)
+            {
+                return StatusCode(HttpStatusCode.Forbidden);
             }
             if (post.Image != null)
             {
