@@ -102,7 +102,7 @@ namespace RalmeZa.Web.Controllers
             var publications = _service.GetPublicationsOrderByDate(size, false);
             if (Enumerable.Any(publications))
             {
-                IList<PublicationViewModel> _publications = new List<PublicationViewModel>();
+                IList<PublicationViewModel> viewModels = new List<PublicationViewModel>();
                 foreach (var post in publications)
                 {
                     var postId = (int)(post?.GetType().GetProperty("PostId")?.GetValue(post, null));
@@ -115,7 +115,7 @@ namespace RalmeZa.Web.Controllers
                     var user = _applicationDbContext.Users.Find(userId);
                     var nameUser = user.UserName;
 
-                    _publications.Add(new PublicationViewModel
+                    viewModels.Add(new PublicationViewModel
                     {
 
                         Content = (string)(post?.GetType().GetProperty("Content")?.GetValue(post, null)),
@@ -136,7 +136,7 @@ namespace RalmeZa.Web.Controllers
 
                 }
                 var totalLength = _service.GetAll().Count();
-                var result = RenderRazorViewToString("_LoadMorePublication", _publications);
+                var result = RenderRazorViewToString("_LoadMorePublication", viewModels);
                 return Json(new { Result = result, Totalsize = totalLength });
             }
             return Json(publications);
@@ -342,19 +342,19 @@ namespace RalmeZa.Web.Controllers
         {
 
 
-            Publication _post = new Publication();
-            var test = Request.Form.Get("Tags");
-            var tags = (test ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            _post.AuthorId = _user.Id;
-            _post.DateAdded = DateTime.UtcNow;
-            _post.Contenu = Request.Form.Get("Content");
+            Publication post = new Publication();
+            var tagsField = Request.Form.Get("Tags");
+            var tags = (tagsField ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            post.AuthorId = _user.Id;
+            post.DateAdded = DateTime.UtcNow;
+            post.Contenu = Request.Form.Get("Content");
 
             ModelState.Remove("post.Author");
             ModelState.Remove("post.DatePosted");
             if (ModelState.IsValid)
             {
-                _post.Tags = new List<Tag>();
-                _post.Images = new List<PubImage>();
+                post.Tags = new List<Tag>();
+                post.Images = new List<PubImage>();
                 List<string> file = new List<string>();
                 List<string> ext = new List<string>();
                 if (tags.Length > 0)
@@ -368,7 +368,7 @@ namespace RalmeZa.Web.Controllers
                             tag.Name = t;
                             _serviceTag.Add(tag);
                         }
-                        _post.Tags.Add(tag);
+                        post.Tags.Add(tag);
                     }
                 }
 
@@ -376,7 +376,7 @@ namespace RalmeZa.Web.Controllers
                 {
 
                     //save your publication without images because you will need the Id.
-                    _service.Add(_post);
+                    _service.Add(post);
                     _service.Commit();
 
                     //Save your images with the good Id
@@ -388,11 +388,11 @@ namespace RalmeZa.Web.Controllers
                         {
                             pubImage.InputStream = reader.ReadBytes(files[i].ContentLength);
                         }
-                        pubImage.PublicationId = _post.Id;
+                        pubImage.PublicationId = post.Id;
                         pubImage.Extension = GetMimeFromBytes(pubImage.InputStream);
                         _servicePubImage.Add(pubImage);
                         _servicePubImage.Commit();
-                        _post.Images.Add(pubImage);
+                        post.Images.Add(pubImage);
                         file.Add(Convert.ToBase64String(pubImage.InputStream));
                         ext.Add(GetDefaultExtension(pubImage.Extension));
                     }
@@ -400,7 +400,7 @@ namespace RalmeZa.Web.Controllers
                 else
                 {
                     //save your publication without images because you will need the Id.
-                    _service.Add(_post);
+                    _service.Add(post);
                     _service.Commit();
                 }
 
@@ -412,24 +412,24 @@ namespace RalmeZa.Web.Controllers
                 absolutePath = string.Format("{0}://{1}{2}", request.Url.Scheme, request.Url.Authority, appPath);
 
                 var likeCount = _applicationDbContext.AppreciationModels
-               .Count(a => a.PublicationId == _post.Id);
+               .Count(a => a.PublicationId == post.Id);
 
                 //Verifying if the publication is Liked by the actual user
                 bool isLikedByMe = _applicationDbContext.AppreciationModels
-                    .Any(a => a.UserId == _user.Id && a.PublicationId == _post.Id);
+                    .Any(a => a.UserId == _user.Id && a.PublicationId == post.Id);
 
-                var file2 = new
+                var newPost = new
                 {
-                    PubContent = _post.Contenu,
+                    PubContent = post.Contenu,
                     Author = _user,
                     AuthorName = _user.UserName,
                     AuthorAvatar = absolutePath + "Content/ProfileImages/userimage.png",
-                    DataPosted = _post.DateAdded,
-                    PostId = _post.Id,
+                    DataPosted = post.DateAdded,
+                    PostId = post.Id,
                     CommentsCount = 0,
-                    Image = _post.Image,
+                    Image = post.Image,
                     AbsolutePath = absolutePath,
-                    Tags = string.Join(",", _post.Tags),
+                    Tags = string.Join(",", post.Tags),
                     CurrentUser = _user,
                     IsLikedByCurrentUser = isLikedByMe,
                     LikesCount = likeCount,
@@ -438,9 +438,9 @@ namespace RalmeZa.Web.Controllers
 
                 };
                 JavaScriptSerializer json = new JavaScriptSerializer();
-                var res2 = json.Serialize(file2);
+                var res = json.Serialize(newPost);
 
-                return Json(res2);
+                return Json(res);
             }
             return Json("Invalid Form");
 
@@ -484,10 +484,10 @@ namespace RalmeZa.Web.Controllers
                             Microsoft.Ajax.Utilities.AjaxMinExtensions.CopyItemsTo(projectDir.GetFiles("*").ToList(), uploadedImages);
                         }
                     }
-                    var test = "";
+                    var uploadedImagePaths = "";
                     foreach (var im in uploadedImages)
                     {
-                        test += im.DirectoryName + "\\" + im.Name + ";";
+                        uploadedImagePaths += im.DirectoryName + "\\" + im.Name + ";";
                     }
 
                     byte[] file2SearchContent = null;
@@ -531,7 +531,6 @@ namespace RalmeZa.Web.Controllers
                         }
                         dictionaryListByteArray.Add(publication.Key, currentPubList);
                     }
-                    List<string> images2Views = new List<string>();
                     ImageSearchAlgo imageSearch = new ImageSearchAlgo();
 
                     //Lancer algo de calcul
@@ -546,9 +545,7 @@ namespace RalmeZa.Web.Controllers
                     IList<int> pubImagesResult = new List<int>();
                     foreach (var image2CompareKey in resultSimilarity)
                     {
-                        var image2Compare = image2CompareKey.Value.Keys;
-                        var imageId = image2CompareKey.Key;
-                        pubImagesResult.Add(imageId);
+                        pubImagesResult.Add(image2CompareKey.Key);
                     }
 
                     var result = string.Join("#", pubImagesResult);
@@ -575,7 +572,7 @@ namespace RalmeZa.Web.Controllers
         public JsonResult SearchPost([FromBody]JObject post)
         {
             string tagsNamesSearch = (string)post.Property("TagsSearch");
-            string authorId = (string)post.Property("Author");
+            string authorUserName = (string)post.Property("Author");
             string commentedBy = (string)post.Property("CommentedBy");
             string dateSearch = (string)post.Property("DateSearch");
             string words = (string)post.Property("Words");
@@ -594,17 +591,17 @@ namespace RalmeZa.Web.Controllers
             if (ModelState.IsValid)
             {
 
-                var test = new
+                var search = new
                 {
                     Words = words,
                     DateSearch = dateSearch,
                     PopularSearch = popularSearch,
                     LikedByMeSearch = likedByMeSearch,
                     CommentedBy = commentedBy,
-                    Author = authorId,
+                    Author = authorUserName,
                     TagsSearch = tagsNamesSearch.Split(';'),
                 };
-                var test1 = _service.Search(test, sqlConnection, _user.Id);
+                var publications = _service.Search(search, sqlConnection, _user.Id);
 
                 string absolutePath;
                 var request = this.Request;
@@ -615,7 +612,7 @@ namespace RalmeZa.Web.Controllers
 
 
                 IList<object> res = new List<object>();
-                foreach (var publication in test1)
+                foreach (var publication in publications)
                 {
 
                     var likeCount = _applicationDbContext.AppreciationModels
@@ -626,7 +623,7 @@ namespace RalmeZa.Web.Controllers
                         .Any(a => a.UserId == _user.Id && a.PublicationId == publication.Id);
 
                     ApplicationUser author = _applicationDbContext.Users.Find(publication.AuthorId);
-                    var file2 = new
+                    var foundPost = new
                     {
                         PubContent = publication.Contenu,
                         Author = author,
@@ -642,15 +639,15 @@ namespace RalmeZa.Web.Controllers
                         IsLikedByCurrentUser = isLikedByMe,
                         LikesCount = likeCount,
                     };
-                    res.Add(new JavaScriptSerializer().Serialize(file2));
+                    res.Add(new JavaScriptSerializer().Serialize(foundPost));
                 }
 
                 var result = string.Join("#", res);
 
                 JavaScriptSerializer json = new JavaScriptSerializer();
-                var result2 = json.Serialize(result);
+                var serializedResult = json.Serialize(result);
 
-                return Json(result2);
+                return Json(serializedResult);
 
             }
             else
@@ -682,43 +679,43 @@ namespace RalmeZa.Web.Controllers
 
         public JsonResult SortByUserInterests()
         {
-            var publi = _service.GetPublicationsOrderByDate(0, false);
+            var publications = _service.GetPublicationsOrderByDate(0, false);
 
-            var l = _applicationDbContext.AppreciationTagCountModels
+            var tagCounts = _applicationDbContext.AppreciationTagCountModels
                            .Where(a => a.UserId == _user.Id)
                            .OrderByDescending(a => a.Count)
                            .ToList();
-            if (l.Any())
+            if (tagCounts.Any())
             {
-                IDictionary<Tag, IList<Publication>> all = new Dictionary<Tag, IList<Publication>>();
-                foreach (var apptagcount in l)
+                IDictionary<Tag, IList<Publication>> publicationsByTag = new Dictionary<Tag, IList<Publication>>();
+                foreach (var tagCount in tagCounts)
                 {
-                    Tag t = _serviceTag.GetById(apptagcount.TagId);
+                    Tag t = _serviceTag.GetById(tagCount.TagId);
 
-                    IList<Publication> result2 = _service
+                    IList<Publication> publicationsWithTag = _service
                             .GetPublicationsThatContainTag(t).ToList();
-                    all.Add(t, result2);
+                    publicationsByTag.Add(t, publicationsWithTag);
 
 
 
                 }
                 //Sort by number of tags
-                IDictionary<Publication, int> sortedList = new Dictionary<Publication, int>();
-                foreach (var entry in all)
+                IDictionary<Publication, int> tagMatches = new Dictionary<Publication, int>();
+                foreach (var entry in publicationsByTag)
                 {
                     foreach (var publication in entry.Value)
                     {
-                        if (!sortedList.ContainsKey(publication))
+                        if (!tagMatches.ContainsKey(publication))
                         {
-                            sortedList.Add(publication, 1);
+                            tagMatches.Add(publication, 1);
                         }
                         else
                         {
-                            sortedList[publication] += 1;
+                            tagMatches[publication] += 1;
                         }
                     }
                 }
-                publi = sortedList
+                publications = tagMatches
                     .OrderByDescending(entry => entry.Value)
                     .Select(entry => entry.Key);
 
@@ -728,7 +725,7 @@ namespace RalmeZa.Web.Controllers
 
 
 
-            return PrepareList(publi);
+            return PrepareList(publications);
         }
 
         public JsonResult SortByMostLiked()
@@ -880,9 +877,8 @@ namespace RalmeZa.Web.Controllers
             {
                 IntPtr mimetype;
                 FindMimeFromData(0, null, data, (uint)Math.Min(data.Length, MimeSampleSize), null, 0, out mimetype, 0);
-                System.IntPtr mimeTypePtr = mimetype;
-                string mime = Marshal.PtrToStringUni(mimeTypePtr);
-                Marshal.FreeCoTaskMem(mimeTypePtr);
+                string mime = Marshal.PtrToStringUni(mimetype);
+                Marshal.FreeCoTaskMem(mimetype);
                 return mime ?? DefaultMimeType;
             }
             catch
