@@ -44,7 +44,7 @@ namespace RalmeZa.Web.Controllers
         IServiceLike _serviceLike;
         RalmeZaContext _context;
         ApplicationDbContext _applicationDbContext;
-        System.Data.Common.DbConnection sqlConnection;
+        System.Data.Common.DbConnection connection;
         string imageFolder = "/Images/profileimages/";
         private string defaultAvatar = "user.png";
 
@@ -77,7 +77,7 @@ namespace RalmeZa.Web.Controllers
             _serviceTag = new ServiceTag(_uow);
             _serviceLike = new ServiceLike(_uow);
             _service = new ServicePublication(_uow);
-            sqlConnection = _context.Database.Connection;
+            connection = _context.Database.Connection;
         }
 
         // l'action qui répond aux requêtes get de la route "MyFeed"
@@ -601,7 +601,7 @@ namespace RalmeZa.Web.Controllers
                     Author = authorUserName,
                     TagsSearch = tagsNamesSearch.Split(';'),
                 };
-                var publications = _service.Search(search, sqlConnection, _user.Id);
+                var publications = _service.Search(search, connection, _user.Id);
 
                 string absolutePath;
                 var request = this.Request;
@@ -730,7 +730,7 @@ namespace RalmeZa.Web.Controllers
 
         public JsonResult SortByMostLiked()
         {
-            var mostLikedPostIds = _serviceLike.GetPublicationsMostLiked(sqlConnection);
+            var mostLikedPostIds = _serviceLike.GetPublicationsMostLiked(connection);
             IList<Publication> posts = new List<Publication>();
             foreach (var id in mostLikedPostIds)
             {
@@ -741,7 +741,7 @@ namespace RalmeZa.Web.Controllers
 
         public JsonResult SortByLikedByUser()
         {
-            var likedPostIds = _serviceLike.GetPublicationsLikedByUser(_user.Id, sqlConnection);
+            var likedPostIds = _serviceLike.GetPublicationsLikedByUser(_user.Id, connection);
             IList<Publication> posts = new List<Publication>();
             foreach (var id in likedPostIds)
             {
@@ -763,7 +763,7 @@ namespace RalmeZa.Web.Controllers
 
         public JsonResult SortByCommentedByUser()
         {
-            var postIds = _serviceComment.GetPublicationsCommentedByUser(_user.Id, sqlConnection);
+            var postIds = _serviceComment.GetPublicationsCommentedByUser(_user.Id, connection);
             IList<Publication> posts = new List<Publication>();
             foreach (var id in postIds)
             {

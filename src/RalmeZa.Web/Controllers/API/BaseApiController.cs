@@ -10,14 +10,14 @@ namespace RalmeZa.Web.Controllers.API
     {
 
         private ModelFactory _modelFactory;
-        private ApplicationUserManager _AppUserManager;
+        private ApplicationUserManager _appUserManager;
 
         //ApplicationUserManager pour accepter notre Custom User au lieu de l'IdentityUser par défaut
         protected ApplicationUserManager AppUserManager
         {
             get
             {
-                return _AppUserManager ?? HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
+                return _appUserManager ?? HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
             }
         }
         //ApplicationUserManager pour accepter notre Custom User au lieu de l'IdentityUser par défaut

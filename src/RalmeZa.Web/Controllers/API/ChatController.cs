@@ -125,7 +125,6 @@ namespace RalmeZa.Web.Controllers.API
         [HttpPost]
         public IHttpActionResult PostNewThread([FromBody] JObject thread)
         {
-            int idThread = 0;
             ChatThread newThread = new ChatThread();
 
             newThread.User1Id = (int)thread.Property("idUser1");
@@ -136,8 +135,7 @@ namespace RalmeZa.Web.Controllers.API
             {
                 _serviceChatThread.Add(newThread);
                 _serviceChatThread.Commit();
-                idThread = newThread.Id;
-                return Ok(idThread);
+                return Ok(newThread.Id);
             }
             else
             {
@@ -190,7 +188,6 @@ namespace RalmeZa.Web.Controllers.API
         [HttpPost]
         public IHttpActionResult PostNewMessage([FromBody] JObject messageJson)
         {
-            int messageId = 0;
             Message newMessage = new Message();
 
             newMessage.Content = (string)messageJson.Property("message");
@@ -209,8 +206,7 @@ namespace RalmeZa.Web.Controllers.API
             {
                 _serviceMessage.Add(newMessage);
                 _serviceChatThread.Commit();
-                messageId = newMessage.Id;
-                return Ok(messageId);
+                return Ok(newMessage.Id);
             }
             else
             {

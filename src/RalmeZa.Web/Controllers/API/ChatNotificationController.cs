@@ -67,7 +67,6 @@ namespace RalmeZa.Web.Controllers.API
         [HttpPost]
         public IHttpActionResult Post([FromBody] JObject notification)
         {
-            int idNotif = 0;
             ChatNotification newNotif = new ChatNotification();
 
             newNotif.UserId = (int)notification.Property("toUserId");
@@ -81,8 +80,7 @@ namespace RalmeZa.Web.Controllers.API
             {
                 _serviceChatNotif.Add(newNotif);
                 _serviceChatNotif.Commit();
-                idNotif = newNotif.Id;
-                return Ok(idNotif);
+                return Ok(newNotif.Id);
             }
             else
             {

@@ -42,7 +42,7 @@ namespace RalmeZa.Web.Controllers.API
         private readonly IService<PubImage> _servicePubImage;
         private readonly RalmeZaContext _context;
         private readonly ApplicationDbContext _applicationDbContext;
-        private System.Data.Common.DbConnection sqlConnection;
+        private System.Data.Common.DbConnection connection;
 
         public PublicationController()
         {
@@ -54,13 +54,12 @@ namespace RalmeZa.Web.Controllers.API
             _service = new ServicePublication(_uow);
             _serviceComment = new ServiceCommentaire(_uow);
             _servicePubImage = new Service<PubImage>(_uow);
-            sqlConnection = _context.Database.Connection;
+            connection = _context.Database.Connection;
         }
 
-        public Profil_Parent GetCurrentUser2()
+        public Profil_Parent GetCurrentUser()
         {
-            return (Profil_Parent)_context.Profils.Select(profil => profil).
-                SingleOrDefault(p => p.Id == 1);
+            return _context.Profils.SingleOrDefault(p => p.Id == 1);
         }
 
         #region API
@@ -226,14 +225,14 @@ namespace RalmeZa.Web.Controllers.API
                     authorUserName,
                     tagNames = tagNames.Split(';')
                 };
-                var publications = _service.Search(search, sqlConnection, _user.Id);
+                var publications = _service.Search(search, connection, _user.Id);
                 var js = new JavaScriptSerializer();
                 if (publications == null || publications.Any() == false)
                 {
                     return Json(js.Serialize("Nothing Found"));
                 }
                 Uri absolutePath = new Uri(Request.RequestUri.AbsoluteUri.Replace(Request.RequestUri.PathAndQuery, String.Empty));
-                IList<dynamic> Posts = new List<dynamic>();
+                IList<dynamic> posts = new List<dynamic>();
                 foreach (var publication in publications)
                 {
                     var likesCount = _applicationDbContext.AppreciationModels.
@@ -267,16 +266,16 @@ namespace RalmeZa.Web.Controllers.API
                         IsLikedByCurrentUser = isLikedByCurrentUser,
                         LikesCount = likesCount
                     };
-                    Posts.Add(postViewModel);
+                    posts.Add(postViewModel);
                 }
                 var allPosts = new List<object>();
-                foreach (var postItem in Posts)
+                foreach (var postItem in posts)
                 {
                     var serializedPost = js.Serialize(postItem);
                     allPosts.Add(serializedPost);
                 }
-                var conactenatedPosts = String.Join("#", allPosts);
-                var json = js.Serialize(conactenatedPosts);
+                var concatenatedPosts = String.Join("#", allPosts);
+                var json = js.Serialize(concatenatedPosts);
                 return Json(json);
             }
             return Json("Bad Request");
